@@ -23,6 +23,8 @@ public class LANMatchmaker : MonoBehaviour
 
     public static int broadcastPort = 4321;
 
+    public static IPAddress broadcastAddress = IPAddress.Broadcast;
+
     public static float refreshTime = 1.0f;
 
     /// <summary>
@@ -186,7 +188,7 @@ public class LANMatchmaker : MonoBehaviour
 
     IPAddress GetBroadcastAddress()
     {
-        return System.Net.IPAddress.Broadcast;
+        return broadcastAddress;
     }
 
     IEnumerator SearchForHosts(string gameType)

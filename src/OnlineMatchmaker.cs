@@ -54,7 +54,7 @@ public class OnlineMatchmaker : SingletonBehaviour<OnlineMatchmaker>
         _onMatchFound = onMatchFound;
         _internalState = InternalState.Searching;
         _timeToServer = _timeUntilServerStart;
-        MasterServer.RequestHostList(_gameType);
+        LANMatchmaker.RequestHostList(_gameType);
     }
 
     public void StopFinding()
@@ -77,11 +77,11 @@ public class OnlineMatchmaker : SingletonBehaviour<OnlineMatchmaker>
                 {
                     _internalState = InternalState.Searching;
                     _timeToServer = _timeUntilServerStart;
-                    MasterServer.RequestHostList(_gameType);
+                    LANMatchmaker.RequestHostList(_gameType);
                 }
                 break;
             case InternalState.Searching:
-                var hostList = MasterServer.PollHostList();
+                var hostList = LANMatchmaker.PollHostList();
 
                 HostData hostData = null;
                 foreach (var h in hostList)
@@ -105,7 +105,7 @@ public class OnlineMatchmaker : SingletonBehaviour<OnlineMatchmaker>
                     // Two connections at most; NAT punchthrough is used when this machine has no
                     // public address.
                     Network.InitializeServer(2, _listenPort, !Network.HavePublicAddress());
-                    MasterServer.RegisterHost(_gameType, "A game");
+                    LANMatchmaker.RegisterHost(_gameType, "A game");
                     DebugUtils.Log("Started a server");
                 } else
                 {

@@ -48,6 +48,7 @@ public class StateCapture : MonoBehaviour
     {
         public SerializableDictionary<string, BodyState> states;
         public SerializableDictionary<string, bool> collidersEnabled;
+        public PlayerState playerState;
     }
 
     public struct PlayerState
@@ -86,6 +87,7 @@ public class StateCapture : MonoBehaviour
         }
 
         _physicsState.collidersEnabled = new SerializableDictionary<string, bool>();
+        _physicsState.playerState = _playerState;
 
         SerializeToString();
         // Only serializedData keeps the physics snapshot; Restore rebuilds it from the text.
@@ -96,6 +98,7 @@ public class StateCapture : MonoBehaviour
     {
         // Throws if Capture has never run, since serializedData is still unset.
         SerializeFromString();
+        _playerState = _physicsState.playerState;
 
         if (obj.GetComponent<Player>() != null)
         {
