@@ -54,7 +54,6 @@ public class OnlineFlowController : SingletonBehaviour<OnlineFlowController>
     public void Reset()
     {
         DebugUtils.Log("Resetting flow");
-        _steps = 0;
         _sentFrame = false;
         _receivedAck = false;
         _collideNextFrame = false;

@@ -99,6 +99,9 @@ public class MenuTests : GameTest
 		Type("wait 2");
 		Assert.Contains("[Title] Champion", screen);
 		Assert.True(AchievementManager.instance.GetAchievement("WIN_TOURNAMENT").earned);
+		CrownShine crown = Find<CrownShine>();
+		Assert.InRange(crown.GetComponent<Sprite>().Color.a, 0.5f, 1f);
+		Assert.InRange(crown.transform.rotation.eulerAngles.z, 1f, 359f);
 		Type("AdvanceButton", "wait 1.5");
 		Assert.Equal("Main menu", Engine.loadedLevel);
 	}
