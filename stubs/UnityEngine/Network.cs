@@ -10,7 +10,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Method)]
 	public class RPC : Attribute { }
 
-	public enum RPCMode { Server, Others, All }
+	public enum RPCMode { Others }
 
 	public enum NetworkConnectionError { NoError, ConnectionFailed }
 
@@ -39,7 +39,7 @@ namespace UnityEngine
 
 	public class NetworkView : Behaviour
 	{
-		/// <summary>Calls the method on every component of the object of this view's name on the other side (Others), on the server (Server) or on both sides (All); arguments may be int, float, string or bool.</summary>
+		/// <summary>Calls the method on every component of the object of this view's name on the other side; arguments may be int, float, string or bool.</summary>
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
 			Network.SendCall(gameObject, name, mode, args);
@@ -184,14 +184,10 @@ namespace UnityEngine
 				else throw new ArgumentException("RPC " + method + ": only int, float, string and bool arguments are sent, not " + (arg == null ? "null" : arg.GetType().Name));
 			}
 			byte[] frame = Finish(writer);
-			if (mode != RPCMode.Server || !isServer)
+			foreach (Peer peer in peers)
 			{
-				foreach (Peer peer in peers)
-				{
-					if (peer.greeted) Send(peer, frame);
-				}
+				if (peer.greeted) Send(peer, frame);
 			}
-			if (mode == RPCMode.All || (mode == RPCMode.Server && isServer)) Invoke(view, method, args);
 		}
 
 		internal static void Poll()

@@ -89,7 +89,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return (Transform)components[0]; } }
-		public GameObject gameObject { get { return this; } }
 
 		/// <summary>The object's own flag, as in Unity 3: children keep theirs.</summary>
 		public bool active
