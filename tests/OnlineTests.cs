@@ -81,8 +81,8 @@ public class OnlineTests : GameTest
 		}
 	}
 
-	[Fact]
-	public void TwoProgramsFindEachOtherPickAndEndTheMatchAlike()
+	/// <summary>Both programs type OnlinePressed: the first hosts, the second joins it; then the connected pair plays on.</summary>
+	static void Connected(Action<Program, Program> then)
 	{
 		using (Program host = new Program(new[] { "OnlinePressed" }))
 		{
@@ -90,32 +90,36 @@ public class OnlineTests : GameTest
 			using (Program guest = new Program(new[] { "OnlinePressed" }))
 			{
 				WaitFor(() => host.screen.Contains("Connected!") && guest.screen.Contains("Connected!"), 30, host, guest);
-				host.Type(Joust("Select 2", "Z"));
-				guest.Type(Joust("Select 3", "M"));
-				WaitFor(() => host.screen.Contains("[Player two select name] Baron Stego") && guest.screen.Contains("[Player one select name] Lady Tricera"), 60, host, guest);
-				WaitFor(() => Result(host.screen) != null && Result(guest.screen) != null, 150, host, guest);
-				Assert.Contains("Player 1 - Sent my state to remote", host.screen);
-				Assert.Contains("Player 1 - Received my state from remote", guest.screen);
-				Assert.Equal(Result(host.screen), Result(guest.screen));
+				then(host, guest);
 			}
 		}
 	}
 
 	[Fact]
+	public void TwoProgramsFindEachOtherPickAndEndTheMatchAlike()
+	{
+		Connected((host, guest) =>
+		{
+			host.Type(Joust("Select 2", "Z"));
+			guest.Type(Joust("Select 3", "M"));
+			WaitFor(() => host.screen.Contains("[Player two select name] Baron Stego") && guest.screen.Contains("[Player one select name] Lady Tricera"), 60, host, guest);
+			WaitFor(() => Result(host.screen) != null && Result(guest.screen) != null, 150, host, guest);
+			Assert.Contains("Player 1 - Sent my state to remote", host.screen);
+			Assert.Contains("Player 1 - Received my state from remote", guest.screen);
+			Assert.Equal(Result(host.screen), Result(guest.screen));
+		});
+	}
+
+	[Fact]
 	public void CancellingOnlineDisconnectsBothSides()
 	{
-		using (Program host = new Program(new[] { "OnlinePressed" }))
+		Connected((host, guest) =>
 		{
-			WaitFor(() => host.screen.Contains("Started a server"), 30, host);
-			using (Program guest = new Program(new[] { "OnlinePressed" }))
-			{
-				WaitFor(() => host.screen.Contains("Connected!") && guest.screen.Contains("Connected!"), 30, host, guest);
-				guest.Type(new[] { "CancelOnline" });
-				WaitFor(() => guest.screen.Contains("Panel in: Main menu") && host.screen.Contains("Panel in: Main menu"), 30, host, guest);
-				Assert.Contains("[Online message] Disconnected", host.screen);
-				Assert.Contains("Disconnecting from online", guest.screen);
-			}
-		}
+			guest.Type(new[] { "CancelOnline" });
+			WaitFor(() => guest.screen.Contains("Panel in: Main menu") && host.screen.Contains("Panel in: Main menu"), 30, host, guest);
+			Assert.Contains("[Online message] Disconnected", host.screen);
+			Assert.Contains("Disconnecting from online", guest.screen);
+		});
 	}
 
 	[Fact]

@@ -49,7 +49,6 @@ public class UIPanel : MonoBehaviour
 	public float transitionDuration = 0.3f;
 
 	public bool IsTransitioning { get; private set; }
-	public bool isShowing { get; private set; }
 
 	// Counts transitions started, so an older transition does not end a newer one early.
 	int _transition;
@@ -57,14 +56,12 @@ public class UIPanel : MonoBehaviour
 	public void BringIn()
 	{
 		Debug.Log("Panel in: " + name);
-		isShowing = true;
 		StartTransition();
 	}
 
 	public void Dismiss()
 	{
 		Debug.Log("Panel out: " + name);
-		isShowing = false;
 		StartTransition();
 	}
 
