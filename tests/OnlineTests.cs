@@ -199,6 +199,20 @@ public class OnlineTests : GameTest
 	}
 
 	[Fact]
+	public void ASearchThatALevelLoadInterruptsLetsALaterSearchStart()
+	{
+		Host.Start();
+		LANMatchmaker.RequestHostList("T");
+		Host.Wait(1f);
+		LoadController.instance.LoadLevel("Main menu");
+		Host.Wait(6f);
+		LANMatchmaker.RequestHostList("T");
+		Host.Wait(6f);
+		Assert.Equal(2, Regex.Matches(screen, "Starting searching for hosts").Count);
+		Assert.Equal(2, Regex.Matches(screen, "Stopped searching for hosts").Count);
+	}
+
+	[Fact]
 	public void TheLockstepGrantsStepsByFramesAndStopsBothSidesForTheCollision()
 	{
 		Host.Start();
