@@ -468,6 +468,20 @@ public class GameController : SingletonBehaviour<GameController>
                         }
                     }, false);
                     break;
+                case GameSession.Mode.Online:
+                    SingletonBehaviour<AnalyticsManager>.instance.endTimedEvent("ONLINE");
+                    SingletonBehaviour<AnalyticsManager>.instance.logEventWithParameters("ONLINE_OUTCOME", new Dictionary<string, string>
+                    {
+                        {
+                            "outcome",
+                            outcome
+                        },
+                        {
+                            "rounds_played",
+                            _roundNumber.ToString()
+                        }
+                    }, false);
+                    break;
             }
         }
 

@@ -57,6 +57,7 @@ public class GameSession : SingletonBehaviour<GameSession>
         });
         tournamentRound = 0;
         player2 = tournamentCharacters[0];
+        aiDifficulty = GenerateDifficulty();
     }
 
     public void Advance()

@@ -51,7 +51,11 @@ public class KnightHead : MonoBehaviour
 	public void ReplaceHeadSprite(KnightHead head)
 	{
 		_headSprite = ReplaceSprite(_headSprite, head._headSprite);
-		_featherSprite = ReplaceSprite(_featherSprite, head._featherSprite);
+		// The feather is optional, so a head without one keeps none.
+		if (_featherSprite != null)
+		{
+			_featherSprite = ReplaceSprite(_featherSprite, head._featherSprite);
+		}
 	}
 
 	public GameObject InstantiateHeadSprite(Vector3 position, Quaternion rotation)

@@ -18,7 +18,7 @@ public class LANMatchmaker : MonoBehaviour
     private static HostData _registeredHostData;
     private static bool _hostRegistered;
     private static bool _searchingForHosts;
-    private static Dictionary<IPAddress, HostData> _foundHostData;
+    private static Dictionary<IPAddress, HostData> _foundHostData = new Dictionary<IPAddress, HostData>();
     private static LANMatchmaker _instance;
 
     public static int broadcastPort = 4321;

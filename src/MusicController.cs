@@ -25,12 +25,14 @@ public class MusicController : SingletonBehaviour<MusicController>
 
     public void PlayMusic(AudioClip clip, bool fadeIn = false, bool looped = true)
     {
+        // A fade still running from the last scene would otherwise end by stopping this music.
+        StopAllCoroutines();
         audio.clip = clip;
         audio.loop = looped;
         audio.Play();
         // When muted, playback still starts, but silently.
         var targetVolume = _muted? 0 : _defaultVolume;
-        if (fadeIn)
+        if (fadeIn && !_muted)
         {
             StartCoroutine(FadeRoutine(targetVolume, 1.0f));
         } else

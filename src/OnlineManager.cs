@@ -130,7 +130,8 @@ public class OnlineManager : SingletonBehaviour<OnlineManager>
     {
         if (state != State.Disconnected)
         {
-            // Any leaving player ends the match, because the game has only two.
+            // Any leaving player ends the match, because the game has only two, so the server closes.
+            Network.Disconnect();
             DisconnectCleanup();
         }
     }

@@ -141,7 +141,9 @@ public class OnlineMatchmaker : SingletonBehaviour<OnlineMatchmaker>
         // we ignore the error message and try again.
         if (_internalState == InternalState.Connecting)
         {
-            // A failed connect resumes searching; this is not counted as a failure.
+            // A failed connect resumes searching without the failed host; this is not counted as a
+            // failure.
+            LANMatchmaker.ClearHostList();
             _internalState = InternalState.Searching;
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -57,6 +58,11 @@ public class MenuTests : GameTest
 		Type("TwoPlayerPressed");
 		Assert.Equal("Sir Rex", GameSession.instance.player1.displayName);
 		Assert.Equal("Lady Tricera", GameSession.instance.player2.displayName);
+
+		typeof(KnightHead).GetField("_featherSprite", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(head, null);
+		Type("Select 5");
+		Assert.Empty(Engine.errors);
+		Assert.Equal("Count Bronto", GameSession.instance.player1.displayName);
 	}
 
 	[Fact]
@@ -187,6 +193,8 @@ public class MenuTests : GameTest
 		Assert.InRange(MusicController.instance.audio.volume, 0.1f, 0.7f);
 		Type("wait 1.3");
 		Assert.Equal("Battle music", MusicController.instance.audio.clip.name);
+		Assert.True(MusicController.instance.audio.isPlaying);
+		Assert.Equal(0.8f, MusicController.instance.audio.volume);
 		Type("MenuPressed", "wait 1.5");
 		Assert.Equal("Main menu", Engine.loadedLevel);
 		Assert.True(persistent != null);

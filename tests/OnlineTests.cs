@@ -119,6 +119,8 @@ public class OnlineTests : GameTest
 			WaitFor(() => guest.screen.Contains("Panel in: Main menu") && host.screen.Contains("Panel in: Main menu"), 30, host, guest);
 			Assert.Contains("[Online message] Disconnected", host.screen);
 			Assert.Contains("Disconnecting from online", guest.screen);
+			host.Type(new[] { "OnlinePressed" });
+			WaitFor(() => Regex.Matches(host.screen, "Started a server").Count == 2, 20, host, guest);
 		});
 	}
 
@@ -195,6 +197,40 @@ public class OnlineTests : GameTest
 			{
 				LANMatchmaker.broadcastPort = port;
 			}
+		}
+	}
+
+	[Fact]
+	public void AListedHostThatCannotBeReachedGivesWayToHosting()
+	{
+		Host.Start();
+		int port = LANMatchmaker.broadcastPort;
+		TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+		closed.Start();
+		string closedPort = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
+		closed.Stop();
+		try
+		{
+			using (UdpClient fakeHost = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			{
+				fakeHost.Client.ReceiveTimeout = 2000;
+				LANMatchmaker.broadcastPort = ((IPEndPoint)fakeHost.Client.LocalEndPoint).Port;
+				Type("OnlinePressed", "wait 0.6");
+				IPEndPoint searcher = null;
+				string gameType = Encoding.UTF8.GetString(fakeHost.Receive(ref searcher));
+				string reply = string.Join(((char)127).ToString(), gameType, "A game", "", "False", "1", "2", "127.0.0.1", closedPort, "g1", "False");
+				fakeHost.Send(Encoding.UTF8.GetBytes(reply), searcher);
+				Type("wait 1");
+				Assert.Contains("Found a server", screen);
+			}
+			Type("wait 6");
+			Assert.True(Network.isServer);
+			Type("BackPressed", "wait 1.1");
+			Assert.Contains("Stopped searching for clients", screen);
+		}
+		finally
+		{
+			LANMatchmaker.broadcastPort = port;
 		}
 	}
 

@@ -508,7 +508,7 @@ namespace UnityEngine
 			endOfFrame = false;
 		}
 
-		static void StopCoroutines(Component owner)
+		internal static void StopCoroutines(Component owner)
 		{
 			foreach (Coroutine co in coroutines)
 			{
