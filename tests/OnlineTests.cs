@@ -153,8 +153,8 @@ public class OnlineTests : GameTest
 		Assert.Contains("[Online message] Disconnected", screen);
 	}
 
-	[Fact]
-	public void ASearchKeepsWellFormedRepliesOfItsGameType()
+	/// <summary>Points the matchmaker's queries at a UDP socket of the test's own while body runs.</summary>
+	static void WithFakeHost(Action<UdpClient> body)
 	{
 		int port = LANMatchmaker.broadcastPort;
 		using (UdpClient fakeHost = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -164,34 +164,7 @@ public class OnlineTests : GameTest
 			LANMatchmaker.broadcastAddress = IPAddress.Loopback;
 			try
 			{
-				LANMatchmaker.RequestHostList("T");
-				string s = ((char)127).ToString();
-				string[] replies = {
-					string.Join(s, "Other", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1", "False"),
-					string.Join(s, "T", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1"),
-					string.Join(s, "T", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1", "False"),
-				};
-				foreach (string reply in replies)
-				{
-					Assert.Empty(LANMatchmaker.PollHostList());
-					Host.Wait(0.6f);
-					IPEndPoint searcher = null;
-					Assert.Equal("T", Encoding.UTF8.GetString(fakeHost.Receive(ref searcher)));
-					fakeHost.Send(Encoding.UTF8.GetBytes(reply), searcher);
-					Host.Wait(0.6f);
-				}
-				Assert.Equal("g1", LANMatchmaker.PollHostList().Single().guid);
-				string ip;
-				int hostPort;
-				Assert.True(LANMatchmaker.FindHost("g1", out ip, out hostPort));
-				Assert.Equal("127.0.0.1:6000", ip + ":" + hostPort);
-				Assert.False(LANMatchmaker.FindHost("g2", out ip, out hostPort));
-				LANMatchmaker.ClearHostList();
-				Assert.Empty(LANMatchmaker.PollHostList());
-				Assert.Contains("Incorrect game type : Other", screen);
-				Assert.Contains("Malformed packet with 9 elements", screen);
-				Host.Wait(5f);
-				Assert.Contains("Stopped searching for hosts", screen);
+				body(fakeHost);
 			}
 			finally
 			{
@@ -200,38 +173,68 @@ public class OnlineTests : GameTest
 		}
 	}
 
+	/// <summary>Lets the search send its next query, answers it with the reply's fields and returns the query.</summary>
+	static string Answer(UdpClient fakeHost, params string[] reply)
+	{
+		Host.Wait(0.6f);
+		IPEndPoint searcher = null;
+		string query = Encoding.UTF8.GetString(fakeHost.Receive(ref searcher));
+		fakeHost.Send(Encoding.UTF8.GetBytes(string.Join(((char)127).ToString(), reply)), searcher);
+		return query;
+	}
+
+	[Fact]
+	public void ASearchKeepsWellFormedRepliesOfItsGameType()
+	{
+		WithFakeHost(fakeHost =>
+		{
+			LANMatchmaker.RequestHostList("T");
+			string[][] replies = {
+				new[] { "Other", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1", "False" },
+				new[] { "T", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1" },
+				new[] { "T", "A game", "", "False", "1", "2", "127.0.0.1", "6000", "g1", "False" },
+			};
+			foreach (string[] reply in replies)
+			{
+				Assert.Empty(LANMatchmaker.PollHostList());
+				Assert.Equal("T", Answer(fakeHost, reply));
+				Host.Wait(0.6f);
+			}
+			Assert.Equal("g1", LANMatchmaker.PollHostList().Single().guid);
+			string ip;
+			int hostPort;
+			Assert.True(LANMatchmaker.FindHost("g1", out ip, out hostPort));
+			Assert.Equal("127.0.0.1:6000", ip + ":" + hostPort);
+			Assert.False(LANMatchmaker.FindHost("g2", out ip, out hostPort));
+			LANMatchmaker.ClearHostList();
+			Assert.Empty(LANMatchmaker.PollHostList());
+			Assert.Contains("Incorrect game type : Other", screen);
+			Assert.Contains("Malformed packet with 9 elements", screen);
+			Host.Wait(5f);
+			Assert.Contains("Stopped searching for hosts", screen);
+		});
+	}
+
 	[Fact]
 	public void AListedHostThatCannotBeReachedGivesWayToHosting()
 	{
 		Host.Start();
-		int port = LANMatchmaker.broadcastPort;
 		TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
 		closed.Start();
 		string closedPort = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
 		closed.Stop();
-		try
+		string gameType = (string)Get(OnlineMatchmaker.instance, "_gameType");
+		WithFakeHost(fakeHost =>
 		{
-			using (UdpClient fakeHost = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-			{
-				fakeHost.Client.ReceiveTimeout = 2000;
-				LANMatchmaker.broadcastPort = ((IPEndPoint)fakeHost.Client.LocalEndPoint).Port;
-				Type("OnlinePressed", "wait 0.6");
-				IPEndPoint searcher = null;
-				string gameType = Encoding.UTF8.GetString(fakeHost.Receive(ref searcher));
-				string reply = string.Join(((char)127).ToString(), gameType, "A game", "", "False", "1", "2", "127.0.0.1", closedPort, "g1", "False");
-				fakeHost.Send(Encoding.UTF8.GetBytes(reply), searcher);
-				Type("wait 1");
-				Assert.Contains("Found a server", screen);
-			}
-			Type("wait 6");
-			Assert.True(Network.isServer);
-			Type("BackPressed", "wait 1.1");
-			Assert.Contains("Stopped searching for clients", screen);
-		}
-		finally
-		{
-			LANMatchmaker.broadcastPort = port;
-		}
+			Type("OnlinePressed");
+			Assert.Equal(gameType, Answer(fakeHost, gameType, "A game", "", "False", "1", "2", "127.0.0.1", closedPort, "g1", "False"));
+			Type("wait 1");
+			Assert.Contains("Found a server", screen);
+		});
+		Type("wait 6");
+		Assert.True(Network.isServer);
+		Type("BackPressed", "wait 1.1");
+		Assert.Contains("Stopped searching for clients", screen);
 	}
 
 	[Fact]
