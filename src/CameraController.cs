@@ -99,12 +99,12 @@ public class CameraController : SingletonBehaviour<CameraController>
     {
         List<Camera> newCameras = new List<Camera>(toCameras);
         bool noTransitionNeeded = true;
-        DebugUtils.Log.Invoke("Starting transition");
+        DebugUtils.Log("Starting transition");
         foreach (Camera camera in _allCameras)
         {
             if (camera.enabled)
             {
-                DebugUtils.Log.Invoke("Transitioning camera " + camera.gameObject.name);
+                DebugUtils.Log("Transitioning camera " + camera.gameObject.name);
                 // Enabled cameras draw into the buffer this frame so the outgoing view is captured
                 // instead of shown.
                 camera.targetTexture = _transitionBuffer;
@@ -124,7 +124,7 @@ public class CameraController : SingletonBehaviour<CameraController>
                 camera.targetTexture = null;
                 camera.enabled = newCameras.Contains(camera);
             }
-            DebugUtils.Log.Invoke("No transition needed!");
+            DebugUtils.Log("No transition needed!");
             yield break;
         }
         _transitionCamera.GetComponentInChildren<Sprite>().Color = Color.white;
@@ -134,7 +134,7 @@ public class CameraController : SingletonBehaviour<CameraController>
         // camera is redirected.
         yield return new WaitForEndOfFrame();
         _blankCamera.targetTexture = null;
-        DebugUtils.Log.Invoke("Captured frame");
+        DebugUtils.Log("Captured frame");
         foreach (Camera camera in _allCameras)
         {
             camera.targetTexture = null;
@@ -153,7 +153,7 @@ public class CameraController : SingletonBehaviour<CameraController>
             lastTime = Time.realtimeSinceStartup;
             yield return null;
         }
-        DebugUtils.Log.Invoke("Finished transition");
+        DebugUtils.Log("Finished transition");
         _transitionCamera.enabled = false;
     }
 
@@ -238,7 +238,7 @@ public class CameraController : SingletonBehaviour<CameraController>
     /// </summary>
     private IEnumerator ImpactCam(Vector3 position)
     {
-        DebugUtils.Log.Invoke("Starting impact cam");
+        DebugUtils.Log("Starting impact cam");
         Vector3 startingCameraPosition = _collisionCamera.transform.position;
         float startingScale = Time.timeScale;
         // Frozen time would stall WaitForSeconds, so every wait in this routine uses
@@ -265,7 +265,7 @@ public class CameraController : SingletonBehaviour<CameraController>
             yield return null;
         }
         _collisionCamera.transform.position = startingCameraPosition;
-        DebugUtils.Log.Invoke("Finishing impact cam");
+        DebugUtils.Log("Finishing impact cam");
     }
 
     private void Update()

@@ -13,27 +13,27 @@ public class GameCamera : MonoBehaviour
 
     private void Awake()
     {
-        this.targetFov = this.camera.fov;
-        this._cameraVelocity = Vector3.zero;
+        targetFov = camera.fov;
+        _cameraVelocity = Vector3.zero;
     }
 
     private void OnEnable()
     {
         // Clears any leftover velocity each time the component is re-enabled.
-        this._cameraVelocity = Vector3.zero;
+        _cameraVelocity = Vector3.zero;
     }
 
     private void FixedUpdate()
     {
         // Lerp with the frame time as the factor is an approach that slows as it nears the target,
         // not a fixed-length animation.
-        this.camera.fov = Mathf.Lerp(this.camera.fov, this.targetFov, Time.deltaTime);
-        if (this.followTarget != null)
+        camera.fov = Mathf.Lerp(camera.fov, targetFov, Time.deltaTime);
+        if (followTarget != null)
         {
-            Vector3 position = this.followTarget.position;
-            position.z = base.transform.position.z;
-            position.y = base.transform.position.y;
-            base.transform.position = position;
+            Vector3 position = followTarget.position;
+            position.z = transform.position.z;
+            position.y = transform.position.y;
+            transform.position = position;
         }
     }
 }

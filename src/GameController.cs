@@ -106,8 +106,8 @@ public class GameController : SingletonBehaviour<GameController>
                 break;
             case GameSession.Mode.Online:
                 // In online play the server controls player 1 and the client controls player 2.
-                player1.Init((!SingletonBehaviour<OnlineManager>.instance.isServer) ? Player.ControlType.RemotePlayer : Player.ControlType.LocalPlayer);
-                player2.Init((!SingletonBehaviour<OnlineManager>.instance.isServer) ? Player.ControlType.LocalPlayer : Player.ControlType.RemotePlayer);
+                player1.Init(SingletonBehaviour<OnlineManager>.instance.isServer ? Player.ControlType.LocalPlayer : Player.ControlType.RemotePlayer);
+                player2.Init(SingletonBehaviour<OnlineManager>.instance.isServer ? Player.ControlType.RemotePlayer : Player.ControlType.LocalPlayer);
                 SingletonBehaviour<AnalyticsManager>.instance.logEventWithParameters("ONLINE", new Dictionary<string, string>
                 {
                     {
@@ -139,7 +139,7 @@ public class GameController : SingletonBehaviour<GameController>
         SingletonBehaviour<UIController>.instance.IntroCharacters();
         state = State.Intro;
         // Also resets the physics step, since the last match may have ended in slow motion.
-        this.SetTimeScale(1f);
+        SetTimeScale(1f);
     }
 
     private void SetPlayersEnabled(bool enabled)
@@ -292,7 +292,7 @@ public class GameController : SingletonBehaviour<GameController>
                 }
             case State.Colliding:
                 {
-                    float dist = Mathf.Abs(this._player1.position.x - this._player2.position.x);
+                    float dist = Mathf.Abs(_player1.position.x - _player2.position.x);
                     if (dist < _slowmoDistance)
                     {
                         // Min keeps the lowest scale reached, so slow motion never speeds back up
@@ -492,7 +492,7 @@ public class GameController : SingletonBehaviour<GameController>
     {
         isPaused = pause;
         // Unpausing always returns to full speed, not to an earlier slow-motion scale.
-        Time.timeScale = (!isPaused) ? 1f : 0f;
+        Time.timeScale = isPaused ? 0f : 1f;
     }
 
     public enum State

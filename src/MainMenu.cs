@@ -141,7 +141,7 @@ public class MainMenu : MonoBehaviour
 
     public void GameCenterPressed()
     {
-        DebugUtils.Log.Invoke("Showing achievements");
+        DebugUtils.Log("Showing achievements");
         _panelManager.BringIn("Achievement Menu");
     }
 }

@@ -29,7 +29,7 @@ public class OnlineManager : SingletonBehaviour<OnlineManager>
             if (_state != value)
             {
                 _state = value;
-                if (this.onStateChange != null)
+                if (onStateChange != null)
                 {
                     onStateChange(value);
                 }

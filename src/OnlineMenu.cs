@@ -31,7 +31,7 @@ public class OnlineMenu : MonoBehaviour
 
     private void OnOnlineStateChange(OnlineManager.State newState)
     {
-        DebugUtils.Log.Invoke("Online state changed to " + newState);
+        DebugUtils.Log("Online state changed to " + newState);
 
         switch (newState)
         {
