@@ -48,7 +48,7 @@ public class AchievementManager : SingletonBehaviour<AchievementManager> {
 				if(pointsNeeded == 0) {
 					achievement.percentCompleted = 100.0;
 				} else {
-					achievement.percentCompleted = 100.0f * P31Prefs.getInt(prefsID) / (float)pointsNeeded;
+					achievement.percentCompleted = 100.0f * P31Prefs.getInt(prefsID) / pointsNeeded;
 				}
 			} else {
 				achievement.percentCompleted = 0.0;
@@ -97,7 +97,7 @@ public class AchievementManager : SingletonBehaviour<AchievementManager> {
 			if(pointsNeeded == 0) {
 				achievement.percentCompleted = 100.0;
 			} else {
-				achievement.percentCompleted = 100.0f * (float)previousPoints / (float)pointsNeeded;
+				achievement.percentCompleted = 100.0f * previousPoints / pointsNeeded;
 			}
 			
 			if(previousPoints < pointsNeeded) {

@@ -83,9 +83,9 @@ public class Bodypart : MonoBehaviour {
 			}
 			
 			if(_impactEffectPrefab != null) {
-				GameObject particles = Instantiate(_impactEffectPrefab, 
+				Instantiate(_impactEffectPrefab, 
 					collision.contacts[0].point + Vector3.back * 4.0f, 
-					Quaternion.LookRotation(collision.contacts[0].normal)) as GameObject;
+					Quaternion.LookRotation(collision.contacts[0].normal));
 			}
 			
 			// Assumes the lance collider has a parent; a parent without a Lance deals zero damage.

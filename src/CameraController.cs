@@ -63,10 +63,10 @@ public class CameraController : SingletonBehaviour<CameraController>
         material.mainTexture = _transitionBuffer;
         // Half the screen height in pixels makes one world unit equal one pixel, so the
         // full-screen sprite below fills the view exactly.
-        _transitionCamera.orthographicSize = (float)(Screen.height / 2);
+        _transitionCamera.orthographicSize = Screen.height / 2;
         Sprite transitionSprite = _transitionCamera.GetComponentInChildren<Sprite>();
         transitionSprite.renderer.material = material;
-        transitionSprite.SetSize((float) Screen.width, (float) Screen.height);
+        transitionSprite.SetSize(Screen.width, Screen.height);
         transitionSprite.SetUVs(new Rect(0f, 0f, 1f, 1f));
         transitionSprite.UpdateUVs();
         _transitionCamera.enabled = false;

@@ -8,14 +8,14 @@ public class DamageController : Singleton<DamageController>
 {
     public DamageController ()
     {
-        hits = new List<DamageController.Hit>();
+        hits = new List<Hit>();
     }
 
-    public List<DamageController.Hit> hits {get;private set;}
+    public List<Hit> hits {get;private set;}
 
     public void ReportDamage(Player player, Vector3 worldPosition, int points, bool killingBlow)
     {
-        DamageController.Hit item = new DamageController.Hit();
+        Hit item = new Hit();
         item.affectedPlayer = player;
         item.worldPosition = worldPosition;
         item.points = points;

@@ -82,7 +82,7 @@ public class GameSession : SingletonBehaviour<GameSession>
     /// </summary>
     public void RestartSession()
     {
-        if (mode == GameSession.Mode.Tournament)
+        if (mode == Mode.Tournament)
         {
             tournamentRound = 0;
             player2 = tournamentCharacters[0];

@@ -132,7 +132,7 @@ public class LANMatchmaker : MonoBehaviour
         Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         // Bound to the fixed broadcastPort on every interface, so only one host per machine can
         // listen at a time.
-        socket.Bind(new IPEndPoint(System.Net.IPAddress.Any, broadcastPort));
+        socket.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
         Debug.Log("Started searching for clients");
 
         while (Network.isServer && _hostRegistered)
@@ -227,7 +227,7 @@ public class LANMatchmaker : MonoBehaviour
             if (IsSocketUseable(socket, true, 10))
             {
                 IPEndPoint server = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint serverEndPoint = (EndPoint)server;
+                EndPoint serverEndPoint = server;
 
                 Debug.Log("Receiving reply from server");
 

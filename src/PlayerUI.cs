@@ -31,7 +31,7 @@ public class PlayerUI : MonoBehaviour
 
         for (int i = 0; i < heartCount; i++)
         {
-            GameObject heart = Instantiate(_heartPrefab, _heartRoot.position + (float)i * _heartSpacing, Quaternion.identity) as GameObject;
+            GameObject heart = Instantiate(_heartPrefab, _heartRoot.position + i * _heartSpacing, Quaternion.identity) as GameObject;
             heart.transform.parent = _heartRoot;
             _hearts[i] = heart.GetComponent<PackedSprite>();
         }

@@ -16,7 +16,7 @@ public class DebugUtils {
 	/// Returns a delegate, so callers write DebugUtils.Log(message); the build check runs on every
 	/// access.
 	/// </summary>
-	public static DebugUtils.LogFunction Log
+	public static LogFunction Log
 	{
 		get
 		{
@@ -25,7 +25,7 @@ public class DebugUtils {
 		}
 	}
 
-	public static DebugUtils.LogFunction LogWarning
+	public static LogFunction LogWarning
 	{
 		get
 		{
@@ -34,7 +34,7 @@ public class DebugUtils {
 		}
 	}
 
-	public static DebugUtils.LogFunction LogError
+	public static LogFunction LogError
 	{
 		get
 		{

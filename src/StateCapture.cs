@@ -79,7 +79,7 @@ public class StateCapture : MonoBehaviour
         }
         foreach (var b in obj.GetComponentsInChildren<Rigidbody>())
         {
-            StateCapture.BodyState bodyState = new StateCapture.BodyState();
+            var bodyState = new BodyState();
             bodyState.Capture(b);
             // Keyed by GameObject name, so two children with the same name keep only the last
             // one's state.
