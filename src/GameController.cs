@@ -19,7 +19,7 @@ public class GameController : SingletonBehaviour<GameController>
     /// <summary>
     /// The step used at a time scale of 1, equal to 1/60 of a second.
     /// </summary>
-    private const float defaultPhysicsStep = 0.016666668f;
+    private const float defaultPhysicsStep = 1f / 60f;
     private bool _slowmoStarted;
     [SerializeField]
     private float _slowmoDistance = 2f;

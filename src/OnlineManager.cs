@@ -9,7 +9,7 @@ public class OnlineManager : SingletonBehaviour<OnlineManager>
     public delegate void OnStateChange(State newState);
     public event OnStateChange onStateChange;
 
-    public float updateFrequency = 0.033333335f;
+    public float updateFrequency = 1f / 30f;
 
     public enum State
     {
