@@ -45,7 +45,7 @@ public class Bodypart : MonoBehaviour {
 		_collided = false;
 	}
 	
-	private string GetParentName(GameObject obj) {
+	private string GetRootName(GameObject obj) {
 		while(obj.transform.parent != null) {
 			obj = obj.transform.parent.gameObject;
 		}
@@ -65,7 +65,7 @@ public class Bodypart : MonoBehaviour {
 			}
 		}
 		
-		DebugUtils.Log(GetParentName(gameObject) + "'s " + gameObject.name + " collided with " + GetParentName(collision.gameObject) + "'s " + collision.gameObject.name);
+		DebugUtils.Log(GetRootName(gameObject) + "'s " + gameObject.name + " collided with " + GetRootName(collision.gameObject) + "'s " + collision.gameObject.name);
 		
 		// Only the first lance hit counts until Restart clears the flag.
 		if(_collided) {
@@ -73,7 +73,7 @@ public class Bodypart : MonoBehaviour {
 		}
 		
 		if(collision.gameObject.layer == LayerMask.NameToLayer("Joust")) {
-			DebugUtils.Log(GetParentName(collision.gameObject) + "'s " + collision.gameObject.name + " hit " + GetParentName(gameObject) + "'s " + gameObject.name + " with force of " + collision.impactForceSum.magnitude);
+			DebugUtils.Log(GetRootName(collision.gameObject) + "'s " + collision.gameObject.name + " hit " + GetRootName(gameObject) + "'s " + gameObject.name + " with force of " + collision.impactForceSum.magnitude);
 			
 			if(_particleEffectPrefab != null) {
 				GameObject particles = Instantiate(_particleEffectPrefab, 

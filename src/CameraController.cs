@@ -140,16 +140,16 @@ public class CameraController : SingletonBehaviour<CameraController>
             camera.targetTexture = null;
             camera.enabled = newCameras.Contains(camera);
         }
-        float startFadeTime = duration;
+        float fadeTimeLeft = duration;
         // Real time is used so the fade still runs while timeScale is low or zero during slow
         // motion.
         float lastTime = Time.realtimeSinceStartup;
-        while (startFadeTime > 0f)
+        while (fadeTimeLeft > 0f)
         {
             // Alpha falls from 1 to 0; for example, with duration 0.1 and 0.05 seconds left, alpha
             // is 0.5.
-            _transitionCamera.GetComponentInChildren<Sprite>().Color = new Color(1f, 1f, 1f, Mathf.Clamp01(startFadeTime / duration));
-            startFadeTime -= Time.realtimeSinceStartup - lastTime;
+            _transitionCamera.GetComponentInChildren<Sprite>().Color = new Color(1f, 1f, 1f, Mathf.Clamp01(fadeTimeLeft / duration));
+            fadeTimeLeft -= Time.realtimeSinceStartup - lastTime;
             lastTime = Time.realtimeSinceStartup;
             yield return null;
         }

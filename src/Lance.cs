@@ -13,7 +13,7 @@ public class Lance : MonoBehaviour
 	/// Walks up to the root object so the log names the whole rider, not only the part that was
 	/// hit.
 	/// </summary>
-	private string GetParentName(GameObject obj)
+	private string GetRootName(GameObject obj)
 	{
 		while (obj.transform.parent != null)
 			obj = obj.transform.parent.gameObject;
@@ -24,7 +24,7 @@ public class Lance : MonoBehaviour
 	{
 		if (other.rigidbody != null)
 		{
-			DebugUtils.Log(GetParentName(gameObject) + "'s " + gameObject.name + " collided with " + GetParentName(other.gameObject) + "'s " + other.gameObject.name);
+			DebugUtils.Log(GetRootName(gameObject) + "'s " + gameObject.name + " collided with " + GetRootName(other.gameObject) + "'s " + other.gameObject.name);
 			// Only trigger hits on bodies with physics get pushed away from the lance tip.
 			other.rigidbody.AddExplosionForce(100f, transform.position, 100f);
 		}
@@ -32,7 +32,7 @@ public class Lance : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		DebugUtils.Log(GetParentName(gameObject) + "'s " + gameObject.name + " collided with " + GetParentName(collision.gameObject) + "'s " + collision.gameObject.name);
+		DebugUtils.Log(GetRootName(gameObject) + "'s " + gameObject.name + " collided with " + GetRootName(collision.gameObject) + "'s " + collision.gameObject.name);
 	}
 
 	public void Detach()
