@@ -2,8 +2,8 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// Searches the master server for an open game of _gameType and becomes the host itself if none
-/// shows up within _timeUntilServerStart seconds.
+/// Searches the local network through LANMatchmaker for an open game of _gameType and becomes the
+/// host itself if none shows up within _timeUntilServerStart seconds.
 /// </summary>
 public class OnlineMatchmaker : SingletonBehaviour<OnlineMatchmaker>
 {
